@@ -1,0 +1,46 @@
+using UnityEngine;
+
+[ExecuteInEditMode]
+public class GameCameraSizer: MonoBehaviour
+{
+    #region Exposed to Editor
+
+    public int PPU = 100;
+    public int TargetWidth = 750;
+    public bool ExecuteInEditMode = true;
+
+    #endregion // Exposed to Editor
+
+    #region MonoBehaviour Logic
+
+    public void Awake()
+    {
+       UpdateCamera();
+    }
+
+    private void Start()
+    {
+        UpdateCamera();
+    }
+
+    // Update is called once per frame
+    private void Update()
+    {
+        UpdateCamera();
+    }
+
+    #endregion // MonoBehaviour Logic
+
+    #region Utilities
+
+    private void UpdateCamera()
+    {
+        if (Application.isPlaying || ExecuteInEditMode)
+        {
+            var newOrtoSize = (float)Screen.height / (float)Screen.width * TargetWidth / PPU / 2;
+            Camera.main.orthographicSize = newOrtoSize;
+        }
+    }
+    
+    #endregion // Utilities
+} // class GameCameraSizer
