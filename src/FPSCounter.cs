@@ -22,7 +22,7 @@ public class FPSCounter : MonoBehaviour
     void Update()
     {
         timeleft -= Time.deltaTime;
-        accum += Time.timeScale / Time.deltaTime;
+        accum += 1f / Time.unscaledDeltaTime;
         ++frames;
 
         if (timeleft <= 0.0)
