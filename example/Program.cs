@@ -105,7 +105,8 @@ public static class Host
         Wait(0.5f);
     }
 
-    static void Point(float col, float row, bool touch, TouchPhase phase)
+    /// <summary>One frame with the finger or the held mouse button on board point (col, row).</summary>
+    public static void Point(float col, float row, bool touch, TouchPhase phase)
     {
         var camera = Camera.main;
         var pixelsPerUnit = Screen.height / 2f / camera.orthographicSize;
@@ -252,8 +253,8 @@ public static class Host
         tile.upSpeed = 4;
         tile.sprites = Enumerable.Range(1, 20).Select(i => new Sprite { name = i.ToString() }).ToArray();
         var sprite = Make<SpriteRenderer>("Sprite", tile.transform).transform;
-        Make("LinkToRight", sprite);
-        Make("LinkToBottom", sprite);
+        Make("LinkToRight", sprite).SetActive(false);
+        Make("LinkToBottom", sprite).SetActive(false);
         return Engine.Prefab(tile.gameObject);
     }
 
