@@ -185,7 +185,7 @@ public static class Host
         s.Append($"sound {(soundOff ? "off" : "on")}   debug {(debugOn ? "on" : "off")}   {fps}");
         foreach (Text text in UnityEngine.Object.FindObjectsOfType(typeof(Text)))
             if (text.gameObject.name.StartsWith("tutorialText"))
-                s.Append($"\ntutorial: {text.text} (alpha {text.color.a:0.00})");
+                s.Append($"\ntutorial: {text.text} (alpha {text.color.a:0.00}, at {V(text.transform.position)})");
         foreach (SpriteRenderer sprite in UnityEngine.Object.FindObjectsOfType(typeof(SpriteRenderer)))
             if (sprite.gameObject.name.StartsWith(Twenty))
                 s.Append($"\nthe 20 at {V(sprite.transform.position)} scale {V(sprite.transform.localScale)}");

@@ -44,7 +44,7 @@ namespace DG.Tweening
     }
 
     /// <summary>The hidden object that moves every running tween once a frame.</summary>
-    public class DOTweenDriver : MonoBehaviour
+    internal class DOTweenDriver : MonoBehaviour
     {
         internal readonly List<Tween> tweens = new List<Tween>();
 

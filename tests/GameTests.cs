@@ -57,6 +57,15 @@ public class GameTests : IDisposable
         Assert.True(Math.Max(Math.Abs(d.x), Math.Max(Math.Abs(d.y), Math.Abs(d.z))) <= within, $"expected {expected}, was {actual}");
     }
 
+    /// <summary>The settings as a new run reads them from the file: a second SoundManager, kept, since destroying one ends sound.</summary>
+    static SoundManager NewRunsSoundManager()
+    {
+        PlayerPrefs.path = PlayerPrefs.path;
+        var manager = Object.Instantiate(Resources.Load<GameObject>(SoundManager.PrefabPath));
+        Object.DontDestroyOnLoad(manager);
+        return manager.GetComponent<SoundManager>();
+    }
+
     static string Panels(string screen) => screen.Split('\n').Single(l => l.StartsWith("panels"));
 
     [Theory]
@@ -192,10 +201,7 @@ public class GameTests : IDisposable
         SoundManager.Instance.PlaySound("pop");
         Assert.Contains("sound: pop (muted)", said.ToString());
 
-        PlayerPrefs.path = PlayerPrefs.path; // read back from the file, as a new run does
-        var newRun = Object.Instantiate(Resources.Load<GameObject>(SoundManager.PrefabPath));
-        Object.DontDestroyOnLoad(newRun);
-        Assert.True(newRun.GetComponent<SoundManager>().GetSoundMuted());
+        Assert.True(NewRunsSoundManager().GetSoundMuted());
 
         Host.Command("click restart");
         Assert.Contains("sound off", Host.Command("click pause"));
@@ -312,7 +318,8 @@ public class GameTests : IDisposable
         manager.SetSoundMuted(true);
         manager.SetMusicMuted(true);
         Assert.True(external.mute && b.mute);
-        Assert.Equal((0.25f, 1, 1), (PlayerPrefs.GetFloat("MusicVolume"), PlayerPrefs.GetInt("MusicMute"), PlayerPrefs.GetInt("SoundMute")));
+        var readBack = NewRunsSoundManager();
+        Assert.Equal((0.25f, true, true), (readBack.GetMusicVolume(), readBack.GetMusicMuted(), readBack.GetSoundMuted()));
         manager.SetSoundMuted(false);
         manager.SetMusicMuted(false);
         manager.SetMusicVolume(1);
