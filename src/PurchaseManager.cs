@@ -18,22 +18,26 @@ namespace Assets.Scripts.TortaRa
 
         void Update()
         {
-            if (_clockRunning)
-                _currentTime += Time.deltaTime;
+            if (!_clockRunning)
+                return;
+
+            _currentTime += Time.deltaTime;
+
+            // Saved each second too, so that a game left without a pause keeps its time.
+            if (_currentTime >= 1)
+                SavePlayedTime();
         }
 
         public void StartGame()
         {
-            // A game left without a pause keeps the time it was played.
-            StopPauseGame();
+            SavePlayedTime();
             _clockRunning = true;
         }
 
         public void StopPauseGame()
         {
             _clockRunning = false;
-            PlayerPrefs.SetFloat(PlayedTimeKey, PlayerPrefs.GetFloat(PlayedTimeKey) + _currentTime);
-            _currentTime = 0;
+            SavePlayedTime();
         }
 
         public void ContinueGame()
@@ -54,6 +58,12 @@ namespace Assets.Scripts.TortaRa
         public void purchaseGame()
         {
             PlayerPrefs.SetInt(BoughtKey, 1);
+        }
+
+        private void SavePlayedTime()
+        {
+            PlayerPrefs.SetFloat(PlayedTimeKey, PlayerPrefs.GetFloat(PlayedTimeKey) + _currentTime);
+            _currentTime = 0;
         }
 
         private bool IsBought()

@@ -230,13 +230,16 @@ public class GameTests : IDisposable
         Host.Command("click debug"); // rows come slower, so one game outlasts the free time
         Host.Wait(PurchaseManager.FreePlayTime - 2);
         Assert.Equal(1, Time.timeScale);
-        Assert.Contains("purchase 1.00", Host.Command("wait 2"));
+        Object.Destroy(Singleton<PurchaseManager>.Instance.gameObject); // the run ends without a pause
+        Engine.Frame();
+        Host.Command("click pause");
+        Host.Command("click restart"); // with a new PurchaseManager on the same PlayerPrefs
+        Assert.Contains("purchase 1.00", Host.Command("wait 3"));
         Assert.Equal(0, Time.timeScale);
         Assert.Contains("java: logEvent(Show_purchase_box)", said.ToString());
 
         Assert.Contains("failed 1.00", Host.Command("click sms"));
         Assert.Contains("not paid", said.ToString());
-        Assert.False(new GameObject("a new run").AddComponent<PurchaseManager>().isHaveAccessToGame());
         Host.Command("click ok");
         Assert.Equal(Host.MenuHelp, Host.Command("click restart"));
         Assert.Contains("purchase", Panels(Host.Command("play")));
