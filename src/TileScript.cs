@@ -396,7 +396,8 @@ public class TileScript : MonoBehaviour, IDragHandler, IEndDragHandler, IBeginDr
 			}
 		}
 		
-		if (_draggingGroup)
+		// Read from each member's own drag state, which does not depend on which tile updates first.
+		if (_allTilesLinked.Exists(t => t._dragging))
 		{
 			usePredictionFall = false;
 		}

@@ -101,6 +101,15 @@ public class GameTests : IDisposable
         Assert.Contains("  2-   4  ", Host.Command("drag 6 1 7 1"));
         Near(new Vector3(6, 1), two.transform.position);
         Near(new Vector3(7, 1), four.transform.position);
+
+        // Held up by the 4, the pair comes down onto a 2 under the 2, whose Update runs first.
+        Host.Point(7, 1, false, TouchPhase.Began);
+        for (var i = 1; i <= 10; i++) Host.Point(7, 1 + i * 0.2f, false, TouchPhase.Moved);
+        Spawn(2, 6, 1);
+        Host.Wait(0.25f);
+        Host.Point(7, 1, false, TouchPhase.Moved);
+        Input.mouseButton = false;
+        Near(new Vector3(7, 1), four.transform.position);
     }
 
     [Fact]
