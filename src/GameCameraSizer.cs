@@ -37,7 +37,7 @@ public class GameCameraSizer: MonoBehaviour
     {
         if (Application.isPlaying || ExecuteInEditMode)
         {
-            var newOrtoSize = (float)Screen.height / (float)Screen.width * TargetWidth / PPU / 2;
+            var newOrtoSize = (float)Screen.height / Screen.width * TargetWidth / PPU / 2;
             Camera.main.orthographicSize = newOrtoSize;
         }
     }

@@ -203,7 +203,7 @@ public class GameController : MonoBehaviour
 
         for (var i = 0; i < 7; i++)
         {
-            var spawnedTile = Instantiate(tilePrefab, new Vector3(i+1, 0), Quaternion.identity) as GameObject;
+            var spawnedTile = Instantiate(tilePrefab, new Vector3(i+1, 0), Quaternion.identity);
             spawnedTile.transform.SetParent(tilesRoot);
 
             var randomValue = GetRandomValue(i + 1);
@@ -359,7 +359,7 @@ public class GameController : MonoBehaviour
 
             pos.z = scorePos.z - 0.1f;
 
-            var sprite20 = Instantiate(sprite20Prefab, pos, Quaternion.identity) as GameObject;
+            var sprite20 = Instantiate(sprite20Prefab, pos, Quaternion.identity);
 
             var oldScale = sprite20.transform.localScale;
 
@@ -370,7 +370,7 @@ public class GameController : MonoBehaviour
         }
         else
         {
-            var tile = Instantiate(tilePrefab, (Vector3) position, Quaternion.identity) as GameObject;
+            var tile = Instantiate(tilePrefab, position, Quaternion.identity);
             tile.GetComponent<TileScript>().value = val + 1;
             tile.transform.SetParent(tilesRoot);
 
@@ -382,7 +382,7 @@ public class GameController : MonoBehaviour
         }
 
         //spawn matchEffect
-        var effect = Instantiate(matchEffectPrefab, new Vector3(position.x, position.y, -1), Quaternion.identity) as GameObject;
+        var effect = Instantiate(matchEffectPrefab, new Vector3(position.x, position.y, -1), Quaternion.identity);
         Destroy(effect, 1);
     }
 

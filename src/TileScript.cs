@@ -404,7 +404,7 @@ public class TileScript : MonoBehaviour, IDragHandler, IEndDragHandler, IBeginDr
 		
 		if (usePredictionFall)
 		{
-			yMin = Mathf.Max(yMin, (float)countBlockingTilesBelow);
+			yMin = Mathf.Max(yMin, countBlockingTilesBelow);
 		}
 		
 		_moveBorders = new Rect(xMin, yMin, xMax - xMin, yMax - yMin);
