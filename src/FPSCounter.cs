@@ -28,8 +28,7 @@ public class FPSCounter : MonoBehaviour
         if (timeleft <= 0.0)
         {
             float fps = accum / frames;
-            string text = string.Format("FPS={0:F0}", fps);
-            _fpsTextMesh.text = text;
+            _fpsTextMesh.text = string.Format("FPS={0:F0}", fps);
             timeleft = updateInterval;
             accum = 0f;
             frames = 0;

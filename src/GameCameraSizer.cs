@@ -37,8 +37,7 @@ public class GameCameraSizer: MonoBehaviour
     {
         if (Application.isPlaying || ExecuteInEditMode)
         {
-            var newOrtoSize = (float)Screen.height / Screen.width * TargetWidth / PPU / 2;
-            Camera.main.orthographicSize = newOrtoSize;
+            Camera.main.orthographicSize = (float)Screen.height / Screen.width * TargetWidth / PPU / 2;
         }
     }
     

@@ -65,8 +65,7 @@ public class GameUI : MonoBehaviour
     {
         _currentScore.SetScore(GameController.instance.GetCurrentScore());
 
-        var bestScore = PlayerPrefs.GetInt("BestScore");
-        _bestScore.SetScore(bestScore);
+        _bestScore.SetScore(PlayerPrefs.GetInt("BestScore"));
     }
 
     private void UpdateSpawnTimer()
@@ -118,12 +117,11 @@ public class GameUI : MonoBehaviour
     {
         SoundManager.Instance.PlaySound("pop");
 
-        var onOff = SoundManager.Instance.GetSoundMuted();
-        onOff = !onOff;
+        var muted = !SoundManager.Instance.GetSoundMuted();
 
-        SoundManager.Instance.SetSoundMuted(onOff);
+        SoundManager.Instance.SetSoundMuted(muted);
 
-        pausePanel.transform.Find("SoundButton").GetComponent<Image>().overrideSprite = onOff ? soundOffSprite : null;
+        pausePanel.transform.Find("SoundButton").GetComponent<Image>().overrideSprite = muted ? soundOffSprite : null;
     }
 
     public void ExitClicked()

@@ -314,9 +314,7 @@ public class SoundManager : MonoBehaviour
 
 	AudioClip LoadClip(string name)
 	{
-		string path = "Sounds/" + name;
-		AudioClip clip = Resources.Load<AudioClip>(path);
-		return clip;
+		return Resources.Load<AudioClip>("Sounds/" + name);
 	}
 
 	void StopAllMusics()

@@ -172,8 +172,7 @@ public class TileScript : MonoBehaviour, IDragHandler, IEndDragHandler, IBeginDr
 			{
 				// Outside a drag the x position snaps to the nearest whole column within one
 				// frame.
-				var shiftX = transform.position.x;
-				shiftX = Mathf.Round(shiftX) - transform.position.x;
+				var shiftX = Mathf.Round(transform.position.x) - transform.position.x;
 				
 				// Capped at one unit per frame so a long frame cannot move a tile past a blocker.
 				var simpleFallSpeed = Mathf.Min(fallSpeed * Time.deltaTime, 1f);
@@ -231,8 +230,7 @@ public class TileScript : MonoBehaviour, IDragHandler, IEndDragHandler, IBeginDr
 		{
 			sensorMovePositionY = _moveBorders.yMin + 1;
 		}
-		var fallDistance = transform.position.y - sensorMovePositionY;
-		return fallDistance;
+		return transform.position.y - sensorMovePositionY;
 	}
 	
 	private Vector2 CalculateDragVector(Vector2 dragVector)
@@ -256,8 +254,7 @@ public class TileScript : MonoBehaviour, IDragHandler, IEndDragHandler, IBeginDr
 	{
 		var collisionRefactoredTargetPos = (Vector2) transform.position + dragVector;
 		collisionRefactoredTargetPos = CalculateNotCollidedPosition(collisionRefactoredTargetPos);
-		var dragVectorRefactored = collisionRefactoredTargetPos - (Vector2) transform.position;
-		return dragVectorRefactored;
+		return collisionRefactoredTargetPos - (Vector2) transform.position;
 	}
 
 	private void UpdateAllLinkedTilesList()
