@@ -61,14 +61,14 @@ public class GameController : MonoBehaviour
         {
             currentMaxTile = StartFromTile;
 
-            var num = 2;
+            var waveCount = 2;
 
             if (currentMaxTile >= 15)
-                num = 4;
+                waveCount = 4;
             else if (currentMaxTile >= 10)
-                num = 3;
+                waveCount = 3;
 
-            for (var i = 0; i < num; i++)
+            for (var i = 0; i < waveCount; i++)
             {
                 SpawnNewWave();
                 MoveAllTilesUp();
@@ -154,15 +154,15 @@ public class GameController : MonoBehaviour
 
     bool MoveExists()
     {
-        var tempHashSet = new HashSet<int>();
+        var seenValues = new HashSet<int>();
 
         foreach (var tileScript in TilesObjectsManager.instance.allTilesScripts)
         {
             var value = tileScript.value;
-            if (tempHashSet.Contains(value))
+            if (seenValues.Contains(value))
                 return true;
             else
-                tempHashSet.Add(value);
+                seenValues.Add(value);
         }
 
         return false;
@@ -376,8 +376,8 @@ public class GameController : MonoBehaviour
 
             if (isLevelUp)
             {
-                var spritePos = tile.transform.Find("Sprite").localScale;
-                tile.transform.Find("Sprite").DOPunchScale(spritePos * 1.1f, 1, 2);
+                var spriteScale = tile.transform.Find("Sprite").localScale;
+                tile.transform.Find("Sprite").DOPunchScale(spriteScale * 1.1f, 1, 2);
             }
         }
 
@@ -388,38 +388,38 @@ public class GameController : MonoBehaviour
 
     void CheckMatch()
     {
-        var bottomHidden = new List<Transform>(TilesObjectsManager.instance.allTilesObjects.Length);
+        var tileTransforms = new List<Transform>(TilesObjectsManager.instance.allTilesObjects.Length);
 
         foreach (var obj in TilesObjectsManager.instance.allTilesObjects)
-            bottomHidden.Add(obj.transform);
+            tileTransforms.Add(obj.transform);
 
-        var bTs = bottomHidden.ToArray();
+        var tiles = tileTransforms.ToArray();
 
-        var last = false;
+        var reachedTop = false;
         var pairs = new List<TilesPair>();
 
-        for (var i = 0; i < bTs.Length; i++)
+        for (var i = 0; i < tiles.Length; i++)
         {
             for (var j = 0; j < i; j++)
             {
-                if (Mathf.Abs(bTs[i].position.x - bTs[j].position.x) < 0.3f)
+                if (Mathf.Abs(tiles[i].position.x - tiles[j].position.x) < 0.3f)
                 {
-                    if (Mathf.Abs(bTs[i].position.y - bTs[j].position.y) < 0.1f &&
-                        bTs[i].GetComponent<TileScript>().value ==
-                        bTs[j].GetComponent<TileScript>().value)
+                    if (Mathf.Abs(tiles[i].position.y - tiles[j].position.y) < 0.1f &&
+                        tiles[i].GetComponent<TileScript>().value ==
+                        tiles[j].GetComponent<TileScript>().value)
                     {
-                        pairs.Add(new TilesPair() {tile1 = bTs[i].gameObject, tile2 = bTs[j].gameObject});
+                        pairs.Add(new TilesPair() {tile1 = tiles[i].gameObject, tile2 = tiles[j].gameObject});
                     }
                 }
             }
 
-            if (bTs[i].position.y > 8.7f)
+            if (tiles[i].position.y > 8.7f)
             {
-                last = true;
+                reachedTop = true;
             }
         }
 
-        if (!_finished && last)
+        if (!_finished && reachedTop)
         {
             _finished = true;
             FindObjectOfType<GameUI>().ShowLose();

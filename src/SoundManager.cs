@@ -265,17 +265,17 @@ public class SoundManager : MonoBehaviour
 	
 	public void PlaySound(string name, bool pausable = false)
 	{
-        int c = 0;
+        int sameClipCount = 0;
         foreach (var item in sounds)
         {
             if (item.clip.name == name)
             {
-                c++;
+                sameClipCount++;
             }
         }
 
         // An effect is skipped if three copies of the same clip are already playing.
-        if (c >= 3)
+        if (sameClipCount >= 3)
         {
             return;
         }

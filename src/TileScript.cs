@@ -105,13 +105,13 @@ public class TileScript : MonoBehaviour, IDragHandler, IEndDragHandler, IBeginDr
 		{
 			// The lowest instance ID in a linked group becomes master, so every member agrees on
 			// the same single master without any shared state.
-			var minInstanse = GetInstanceID();
-			foreach (var tilesScript in _allTilesLinked)
+			var minInstanceId = GetInstanceID();
+			foreach (var tileScript in _allTilesLinked)
 			{
-				minInstanse = Mathf.Min(minInstanse, tilesScript.GetInstanceID());
+				minInstanceId = Mathf.Min(minInstanceId, tileScript.GetInstanceID());
 			}
 
-			_groupMaster = GetInstanceID() == minInstanse;
+			_groupMaster = GetInstanceID() == minInstanceId;
 		}
 	}
 
@@ -225,19 +225,19 @@ public class TileScript : MonoBehaviour, IDragHandler, IEndDragHandler, IBeginDr
 	{
 		// The tile may not go below one unit above yMin; the result is the allowed fall, negative
 		// when the tile sits too low and must rise.
-		var sensorMovePositionY = transform.position.y - fallValue;
-		if (_moveBorders.yMin + 1 > sensorMovePositionY)
+		var newPositionY = transform.position.y - fallValue;
+		if (_moveBorders.yMin + 1 > newPositionY)
 		{
-			sensorMovePositionY = _moveBorders.yMin + 1;
+			newPositionY = _moveBorders.yMin + 1;
 		}
-		return transform.position.y - sensorMovePositionY;
+		return transform.position.y - newPositionY;
 	}
 	
 	private Vector2 CalculateDragVector(Vector2 dragVector)
 	{
-		var sensorMoveTargetPos = (Vector2) transform.position + dragVector;
+		var newPosition = (Vector2) transform.position + dragVector;
 		
-		sensorMoveTargetPos.x = Mathf.Clamp(sensorMoveTargetPos.x,_moveBorders.xMin + 1, _moveBorders.xMax - 1);
+		newPosition.x = Mathf.Clamp(newPosition.x,_moveBorders.xMin + 1, _moveBorders.xMax - 1);
 		
 		// Keeps at least two units between yMin and yMax so the clamp below never gets a minimum
 		// above its maximum.
@@ -245,16 +245,16 @@ public class TileScript : MonoBehaviour, IDragHandler, IEndDragHandler, IBeginDr
 		{
 			_moveBorders.yMax = _moveBorders.yMin + 2;
 		}
-		sensorMoveTargetPos.y = Mathf.Clamp(sensorMoveTargetPos.y,_moveBorders.yMin + 1, _moveBorders.yMax - 1);
+		newPosition.y = Mathf.Clamp(newPosition.y,_moveBorders.yMin + 1, _moveBorders.yMax - 1);
 		
-		return sensorMoveTargetPos - (Vector2)transform.position;
+		return newPosition - (Vector2)transform.position;
 	}
 
 	private Vector2 CorrectDragVectorIfCollided(Vector2 dragVector)
 	{
-		var collisionRefactoredTargetPos = (Vector2) transform.position + dragVector;
-		collisionRefactoredTargetPos = CalculateNotCollidedPosition(collisionRefactoredTargetPos);
-		return collisionRefactoredTargetPos - (Vector2) transform.position;
+		var newPosition = (Vector2) transform.position + dragVector;
+		newPosition = CalculateNotCollidedPosition(newPosition);
+		return newPosition - (Vector2) transform.position;
 	}
 
 	private void UpdateAllLinkedTilesList()
