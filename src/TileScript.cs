@@ -252,8 +252,7 @@ public class TileScript : MonoBehaviour, IDragHandler, IEndDragHandler, IBeginDr
 
 	private Vector2 CorrectDragVectorIfCollided(Vector2 dragVector)
 	{
-		var newPosition = (Vector2) transform.position + dragVector;
-		newPosition = CalculateNotCollidedPosition(newPosition);
+		var newPosition = CalculateNotCollidedPosition((Vector2) transform.position + dragVector);
 		return newPosition - (Vector2) transform.position;
 	}
 
